@@ -15,6 +15,7 @@ namespace KNmPrccoWCF
 
     using Mono.Data.Sqlite;
 
+    // Mono's dispatcher sends a fault's own message only with IncludeExceptionDetailInFaults.
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class Servicio : IKNmPrccoWCF
     {
@@ -47,6 +48,7 @@ namespace KNmPrccoWCF
             }
         }
 
+        /// <summary>Hosts the service at net.tcp://localhost:PORT/KNmPrccoWCF, listening on loopback only.</summary>
         public static ServiceHost Abrir(int puerto)
         {
             var _host = new ServiceHost(typeof(Servicio));
