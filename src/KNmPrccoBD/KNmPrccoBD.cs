@@ -31,9 +31,9 @@ namespace KNmPrccoBD
 
         private String g_Txterror;
 
-        private String g_valueA;
+        private String g_servidor;
 
-        private String g_valueB;
+        private String g_puerto;
 
         #endregion
 
@@ -457,18 +457,18 @@ namespace KNmPrccoBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(String valueA, string valueB)
+        public void Set_Appserver(String pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmPrccoWCF>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            com = new ServiceWrapper<IKNmPrccoWCF>(pStServidor, pStPuerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
