@@ -44,7 +44,7 @@ namespace KNmPrccoBD
             try
             {
                 var _result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return _result == null ? DBNull.Value : (Object)_result;
+                return _result == null ? DBNull.Value : _result;
             }
             catch (FaultException _ex)
             {
@@ -54,13 +54,13 @@ namespace KNmPrccoBD
             {
                 InicializaServer();
                 var _result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return _result == null ? DBNull.Value : (Object)_result;
+                return _result == null ? DBNull.Value : _result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 var _result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return _result == null ? DBNull.Value : (Object)_result;
+                return _result == null ? DBNull.Value : _result;
             }            
             catch (Exception _ex)
             {
